@@ -1,0 +1,14 @@
+using Xamarin.Forms;
+
+
+
+namespace CalteRo
+{
+	public class CoolLabel:Label
+	{
+		public CoolLabel ()
+		{
+		}
+
+	}
+}
