@@ -1,5 +1,6 @@
 using Xamarin.Forms;
 using NGraphics;
+using TextAlignment = Xamarin.Forms.TextAlignment;
 using System.Threading.Tasks;
 
 namespace CalteRo

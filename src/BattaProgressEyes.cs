@@ -1,6 +1,7 @@
 using System;
 using Xamarin.Forms;
 using NGraphics;
+using Color = Xamarin.Forms.Color;
 
 namespace CalteRo
 {

@@ -3,6 +3,9 @@ using NGraphics;
 using System.Collections.Generic;
 using Xamarin.Forms;
 using XQuickIcon;
+using Point = NGraphics.Point;
+using Size = NGraphics.Size;
+using TextAlignment = NGraphics.TextAlignment;
 
 namespace CalteRo
 {

@@ -6,11 +6,7 @@ using System.Threading.Tasks;
 using Android.App;
 using Android.Content;
 using Android.OS;
-using Android.Runtime;
-using Android.Views;
-using Android.Widget;
 
-using Plugin.CurrentActivity;
 using Plugin.InAppBilling;
 
 namespace CalteRo

@@ -1,6 +1,7 @@
 using System;
 using Xamarin.Forms;
 using NGraphics;
+using TextAlignment = Xamarin.Forms.TextAlignment;
 
 namespace CalteRo
 {

@@ -1,9 +1,6 @@
 using System;
 using Android.App;
 using Android.Content.PM;
-using Android.Runtime;
-using Android.Views;
-using Android.Widget;
 using Android.OS;
 using Android.Content.Res;
 using Android.Content;
@@ -11,7 +8,6 @@ using Xamarin.Forms.Platform.Android;
 using Plugin.InAppBilling;
 using Xamarin.Facebook;
 using Xamarin.Facebook.XAndroid;
-using Android.Graphics;
 using System.IO;
 
 namespace CalteRo.Droid

@@ -1,0 +1,141 @@
+// The device for the tests: one documents folder, one content server and one running app a process,
+// as on a phone; a start on a wiped folder is a first start.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Runtime.CompilerServices;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Text;
+using System.Threading;
+using Android.App;
+using CalteRo;
+using CalteRo.Droid;
+using Newtonsoft.Json.Linq;
+using Xamarin.Forms.Platform.Android;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace CalteRo.Tests
+{
+	public static class Phone
+	{
+		static readonly StringBuilder output = new StringBuilder();
+		public static ContentServer.StaticServer Server;
+
+		static Phone()
+		{
+			var home = Path.Combine(Path.GetTempPath(), "calte-ro-tests-" + Environment.ProcessId);
+			Directory.CreateDirectory(Path.Combine(home, "Documents"));
+			Environment.SetEnvironmentVariable("HOME", home);
+			Console.SetOut(new Tee(Console.Out));
+			Server = new ContentServer.StaticServer();
+		}
+
+		public static string Documents => Constants.BasePath;
+		public static string UserFile => Path.Combine(Documents, "user.json");
+		public static JObject User => JObject.Parse(File.ReadAllText(UserFile));
+
+		/// <summary>Starts the app as the phone does, in a fresh process's state; with wipe, on an empty home.</summary>
+		public static void Start(bool wipe = true, Action before = null)
+		{
+			Settle();
+			FreshProcess();
+			Constants.WebServer = Server.Url;
+			if (wipe) {
+				Directory.Delete(Documents, true);
+				Directory.CreateDirectory(Documents);
+			}
+			before?.Invoke();
+			lock (output)
+				output.Clear();
+			new MainActivity().PerformCreate(null);
+			WaitFor("Erem Spillen");
+			Settle();
+		}
+
+		static Dictionary<FieldInfo, object> initial;
+
+		/// <summary>Puts the app's static fields back as a new process has them: values as they were, lists emptied.</summary>
+		static void FreshProcess()
+		{
+			var types = typeof(Controller).Assembly.GetTypes().Where(t => !t.IsGenericTypeDefinition).ToList();
+			var fields = types.SelectMany(t => t.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+				.Where(f => !f.IsLiteral && !f.IsInitOnly);
+			if (initial == null) {
+				types.ForEach(t => RuntimeHelpers.RunClassConstructor(t.TypeHandle));
+				initial = fields.ToDictionary(f => f, f => f.GetValue(null));
+			}
+			foreach (var (field, value) in initial) {
+				if (value is IList list)
+					list.Clear();
+				else
+					field.SetValue(null, value);
+			}
+		}
+
+		/// <summary>Lets posted work, animations and popups finish.</summary>
+		public static void Settle(int ms = 300) => Thread.Sleep(ms);
+
+		public static string Screen => PhoneScreen.Text();
+
+		public static string WaitFor(string text, int ms = 15000) => WaitUntil(s => s.Contains(text), "\"" + text + "\"", ms);
+
+		public static string WaitUntil(Func<string, bool> condition, string what, int ms = 15000)
+		{
+			var end = DateTime.Now.AddMilliseconds(ms);
+			string screen;
+			while (!condition(screen = Screen)) {
+				if (DateTime.Now > end)
+					throw new Xunit.Sdk.XunitException("The screen never showed " + what + ":\n" + screen + "\nOutput:\n" + string.Join("\n", Output.Split('\n').Where(l => !l.StartsWith("Memory") && !l.StartsWith("Progress")).TakeLast(40)));
+				Thread.Sleep(50);
+			}
+			return screen;
+		}
+
+		public static void Tap(string text)
+		{
+			WaitFor(text);
+			PhoneScreen.Tap(text);
+			Settle();
+		}
+
+		public static void Type(int entry, string text) => PhoneScreen.Type(entry, text);
+
+		/// <summary>Touches the middle of a drawn text or image whose screen line starts with this.</summary>
+		public static void Touch(string drawn, double dx = 0.5, double dy = 0.5)
+		{
+			var line = WaitFor("  " + drawn).Split('\n').First(l => l.StartsWith("  " + drawn));
+			var numbers = line.Substring(line.LastIndexOf('@') + 1).Split(',', 'x', ' ').Select(double.Parse).ToArray();
+			PhoneScreen.Touch(numbers[0] + numbers[2] * dx, numbers[1] + numbers[3] * dy);
+			Settle();
+		}
+
+		/// <summary>The current word's ID, from the words saved and the word that shows.</summary>
+		public static int CurrentWordId() => MainThread.Invoke(() => (int)User["words"]
+			.First(w => (string)w["LU"] == Controller.GetSecondLine() && (string)w["articleLU"] == Controller.GetFirstLine())["ID"]);
+
+		/// <summary>The screen line start of the current word's picture, or of another picture of the grid.</summary>
+		public static string Picture(bool right = true)
+		{
+			var picture = "image " + CurrentWordId().ToString("0000") + ".png";
+			return right ? picture : WaitFor(picture).Split('\n').Select(l => l.Trim()).First(l => l.StartsWith("image 0") && !l.StartsWith(picture)).Split(' ', 3)[0..2].Aggregate((a, b) => a + " " + b);
+		}
+
+		public static void OnMain(Action action) => MainThread.Invoke(action);
+
+		public static string Output { get { lock (output) return output.ToString(); } }
+
+		class Tee : TextWriter
+		{
+			readonly TextWriter inner;
+			public Tee(TextWriter inner) { this.inner = inner; }
+			public override Encoding Encoding => inner.Encoding;
+			public override void Write(char value) { lock (output) output.Append(value); }
+			public override void Write(string value) { lock (output) output.Append(value); }
+			public override void WriteLine(string value) { lock (output) output.AppendLine(value); }
+		}
+	}
+}
