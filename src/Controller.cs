@@ -944,7 +944,7 @@ namespace CalteRo
                 {
                     DateTime permanentDelay;
                     var buffer = new byte[2048];
-                    var totalLength = input.Length;
+                    var totalLength = response.Content.Headers.ContentLength ?? input.Length;
                     long totalRead = 0;
 
                     // watchdog: ends when no data arrived before the deadline

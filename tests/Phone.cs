@@ -102,6 +102,30 @@ namespace CalteRo.Tests
 			Settle();
 		}
 
+		/// <summary>Touches the first TEXT that shows below LABEL, as a finger finds a product's button.</summary>
+		public static void TapAfter(string label, string text)
+		{
+			var lines = WaitFor(label).Split('\n').SkipWhile(l => !l.StartsWith(label + " @"));
+			var line = lines.FirstOrDefault(l => l.StartsWith(text + " @")) ?? throw new Xunit.Sdk.XunitException(text + " shows nowhere below " + label + ":\n" + Screen);
+			var xy = line.Substring(line.LastIndexOf('@') + 1).Split(',').Select(double.Parse).ToArray();
+			PhoneScreen.Touch(xy[0] + 5, xy[1] + 5);
+			Settle();
+		}
+
+		public static void WaitForDownload() => WaitUntil(_ => !Controller.isDownloading, "the download's end");
+
+		/// <summary>An earlier version's database in the documents folder: score, level and each word's count.</summary>
+		public static void MakeOldDatabase(int score, int level, params (int word, int countOK)[] counts)
+		{
+			using var db = new SQLite.SQLiteConnection(Path.Combine(Documents, "batta.sqlitedb"));
+			db.Execute("create table BattaParameterInt (Id integer primary key, Value integer)");
+			db.Execute("create table BattaTranslate (Id integer primary key, WordId integer, TranslationId integer, FamilyId integer, Img text, CountOK integer)");
+			db.Execute("insert into BattaParameterInt values (?, ?)", (int)ParameterEnum.Score, score);
+			db.Execute("insert into BattaParameterInt values (?, ?)", (int)ParameterEnum.Level, level);
+			foreach (var (word, countOK) in counts)
+				db.Execute("insert into BattaTranslate (Id, CountOK) values (?, ?)", word, countOK);
+		}
+
 		public static void Type(int entry, string text) => PhoneScreen.Type(entry, text);
 
 		/// <summary>Touches the middle of a drawn text or image whose screen line starts with this.</summary>
