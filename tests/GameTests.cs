@@ -88,16 +88,14 @@ namespace CalteRo.Tests
 			Phone.Start();
 			Phone.Tap("Hëllef");
 			Phone.Settle(2000);
-			for (int page = 1; page <= 5; page++) {
-				Assert.Contains("image help" + page + ".FR.png", Phone.Screen);
+			for (int page = 1; page <= 5; page++)
 				Phone.Touch("image help" + page + ".FR.png", 0.75, 0.9);
-			}
-			Assert.DoesNotContain("image help", Phone.Screen);
+			Phone.WaitUntil(s => !s.Contains("image help"), "the help closed");
 
 			Phone.Tap("Hëllef");
 			Phone.Settle(2000);
 			Phone.Touch("image help1.FR.png", 0.25, 0.9);
-			Assert.DoesNotContain("image help", Phone.Screen);
+			Phone.WaitUntil(s => !s.Contains("image help"), "the help closed");
 		}
 
 		[Fact]

@@ -39,7 +39,7 @@ namespace CalteRo.Tests
 		public static JObject User => JObject.Parse(File.ReadAllText(UserFile));
 
 		/// <summary>Starts the app as the phone does, in a fresh process's state; with wipe, on an empty home.</summary>
-		public static void Start(bool wipe = true, Action before = null)
+		public static void Start(bool wipe = true, Action before = null, string until = "Erem Spillen")
 		{
 			Settle();
 			FreshProcess();
@@ -52,8 +52,18 @@ namespace CalteRo.Tests
 			lock (output)
 				output.Clear();
 			new MainActivity().PerformCreate(null);
-			WaitFor("Erem Spillen");
+			WaitFor(until);
 			Settle();
+		}
+
+		/// <summary>A first start, then a start on the saved game as changed here.</summary>
+		public static void StartWith(Action<JObject> change, string until = "Erem Spillen")
+		{
+			Start();
+			var user = User;
+			change(user);
+			File.WriteAllText(UserFile, user.ToString());
+			Start(wipe: false, until: until);
 		}
 
 		static Dictionary<FieldInfo, object> initial;

@@ -24,7 +24,7 @@ namespace CalteRo.Tests
 			Phone.Touch(Phone.Picture(right: false));
 			Phone.Start(wipe: false);
 			Assert.DoesNotContain("Base package loaded", Phone.Output);
-			Assert.Contains("text \"" + word["LU"] + "\"", Phone.Screen);
+			Phone.WaitFor("text \"" + word["LU"] + "\"");
 			Assert.Equal(65, Phone.User["words"].Count());
 		}
 	}

@@ -43,7 +43,7 @@ namespace Xamarin.Forms.Platform.Android
 			visible = null;
 			modals.Clear();
 			alerts.Clear();
-			app.NavigationProxy.Inner = new Navigator();
+			app.NavigationProxy.Inner = new Navigator(app);
 			app.PropertyChanged += (sender, e) => {
 				if (sender == application && e.PropertyName == nameof(Application.MainPage)) {
 					modals.Clear();
@@ -78,14 +78,20 @@ namespace Xamarin.Forms.Platform.Android
 				Enable(child);
 		}
 
+		/// <summary>The modal navigation of one application; a closed application's pages no longer navigate.</summary>
 		class Navigator : INavigation
 		{
+			readonly Application app;
+			public Navigator(Application app) { this.app = app; }
+
 			public IReadOnlyList<Page> ModalStack => modals.ToList();
 			public IReadOnlyList<Page> NavigationStack => new List<Page>();
 
 			public Task PushModalAsync(Page page) => PushModalAsync(page, true);
 			public Task PushModalAsync(Page page, bool animated)
 			{
+				if (app != application)
+					return Task.CompletedTask;
 				modals.Add(page);
 				ShowPage(page);
 				return Task.CompletedTask;
@@ -94,6 +100,8 @@ namespace Xamarin.Forms.Platform.Android
 			public Task<Page> PopModalAsync() => PopModalAsync(true);
 			public Task<Page> PopModalAsync(bool animated)
 			{
+				if (app != application)
+					return Task.FromResult<Page>(null);
 				var page = modals[modals.Count - 1];
 				modals.RemoveAt(modals.Count - 1);
 				ShowPage(Current);
