@@ -1,6 +1,7 @@
 // Plays the phone's part: starts the content server, makes DATA the app's home, starts MainActivity
 // on the main thread, then reads device actions from standard input and prints the screen after each:
 //   tap TEXT | touch X Y | type N TEXT | wait MS
+// The app's log (its Console output) goes to standard error, as a phone's goes to its system log.
 using System;
 using System.Globalization;
 using System.IO;
@@ -13,6 +14,8 @@ if (args.Length != 1) {
 	Console.Error.WriteLine("usage: dotnet run --project example -- DATA");
 	return 2;
 }
+var screen = Console.Out;
+Console.SetOut(Console.Error);
 var home = Path.GetFullPath(args[0]);
 Directory.CreateDirectory(Path.Combine(home, "Documents"));
 Environment.SetEnvironmentVariable("HOME", home);
@@ -40,14 +43,14 @@ while ((line = Console.ReadLine()) != null) {
 			break;
 		case "wait": Thread.Sleep(int.Parse(words[1])); break;
 		case "": continue;
-		default: Console.WriteLine("Device actions: tap TEXT, touch X Y, type N TEXT, wait MS"); continue;
+		default: screen.WriteLine("Device actions: tap TEXT, touch X Y, type N TEXT, wait MS"); continue;
 		}
 	} catch (Exception e) when (e is InvalidOperationException || e is FormatException || e is IndexOutOfRangeException) {
-		Console.WriteLine("Device: " + e.Message);
+		screen.WriteLine("Device: " + e.Message);
 	}
 	Thread.Sleep(400);
 	Print();
 }
 return 0;
 
-static void Print() => Console.WriteLine("----- screen -----\n" + PhoneScreen.Text() + "------------------");
+void Print() => screen.WriteLine("----- screen -----\n" + PhoneScreen.Text() + "------------------");
