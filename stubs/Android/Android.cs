@@ -13,7 +13,7 @@ using Android.OS;
 
 namespace Android.App
 {
-	public enum Result { Canceled = 0, Ok = -1, FirstUser = 1 }
+	public enum Result { Canceled = 0, Ok = -1 }
 
 	[AttributeUsage(AttributeTargets.Class)]
 	public class ActivityAttribute : Attribute
@@ -97,7 +97,7 @@ namespace Android.Content.PM
 {
 	[Flags]
 	public enum ConfigChanges { Orientation = 0x80, ScreenSize = 0x400 }
-	public enum ScreenOrientation { Unspecified = -1, Portrait = 1, SensorPortrait = 7 }
+	public enum ScreenOrientation { SensorPortrait = 7 }
 }
 
 namespace Android.Content.Res

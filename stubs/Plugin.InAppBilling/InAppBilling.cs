@@ -12,9 +12,9 @@ using Plugin.InAppBilling.Abstractions;
 
 namespace Plugin.InAppBilling.Abstractions
 {
-	public enum ItemType { InAppPurchase, Subscription }
+	public enum ItemType { InAppPurchase }
 
-	public enum PurchaseState { Purchased, Canceled }
+	public enum PurchaseState { Purchased }
 
 	public class InAppBillingProduct
 	{

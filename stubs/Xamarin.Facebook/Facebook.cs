@@ -7,7 +7,7 @@ using Android.OS;
 
 namespace Xamarin.Facebook
 {
-	public enum SessionState { Created, Opened, Closed }
+	public enum SessionState { Opened }
 
 	public class Response { }
 
