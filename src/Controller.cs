@@ -541,7 +541,7 @@ namespace CalteRo
                         while (!success)
                         {
                             bool duplicateWord = false;
-                            var shared = rand.Next(sameFamilyChoices.Count - 1);
+                            var shared = rand.Next(sameFamilyChoices.Count);
                             var pick = sameFamilyChoices[shared];
                             if (!familyCount.ContainsKey(pick.Family))
                             {
@@ -585,7 +585,8 @@ namespace CalteRo
             }
             catch
             {
-                NextWord();
+                if (userData.words.Count > 1)
+                    NextWord();
             }
     }
 
@@ -1327,7 +1328,7 @@ namespace CalteRo
 
                                 try
                                 {
-                                    using (var output = System.IO.File.OpenWrite(fileName))
+                                    using (var output = System.IO.File.Open(fileName, FileMode.Create))
                                     {
                                         reader.WriteEntryTo(output);
                                         output.Close();

@@ -54,6 +54,9 @@ namespace CalteRo
 
 					userData.isMigrated = true;
 				} catch {
+				} finally {
+					if (DB != null)
+						DB.Dispose ();
 				}
 			}
 		}

@@ -24,7 +24,7 @@ namespace CalteRo
 			};
 
 			Task.Delay (500).ContinueWith(async t=>{
-				UpdateLoop(isModal,refreshWhenDone);
+				Device.BeginInvokeOnMainThread (()=>UpdateLoop(isModal,refreshWhenDone));
 			});
 		}
 

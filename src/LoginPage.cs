@@ -12,7 +12,7 @@ namespace CalteRo
 			BackgroundColor = Constants.DarkColor;
 
 			Entry mailEntry = new Entry { Keyboard = Keyboard.Email };
-			Entry codeEntry = new Entry { Keyboard = Keyboard.Email };
+			Entry codeEntry = new Entry { Keyboard = Keyboard.Email, IsPassword = true };
 			Button codeButton = new Button { Text = "Go" };
 			Label mailLabel = new Label { Text = "E-mail", TextColor = Color.White };
 			Label codeLabel = new Label { Text = "Password", TextColor = Color.White };

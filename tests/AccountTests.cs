@@ -25,6 +25,7 @@ namespace CalteRo.Tests
 			Alert("Please fill-in with a valid e-mail and password.");
 			Phone.Type(1, "anna-example");
 			Phone.Type(2, "Kaffi1");
+			Assert.DoesNotContain("Kaffi1", Phone.Screen);
 			Phone.Tap("Go");
 			Alert("Please fill-in with a valid e-mail and password.");
 			Phone.Type(1, "anna@example.lu");

@@ -111,6 +111,25 @@ namespace CalteRo.Tests
 			Assert.Equal(22, families["Déieren"]);
 			Assert.True(File.Exists(Img(201)));
 			Assert.False(File.Exists(Img(101)));
+
+			Phone.OnMain(() => { Controller.DeleteProduct(Id("schoul")); Controller.DeleteProduct(Id("base")); });
+			Assert.Empty(Phone.User["words"]);
+		}
+
+		[Fact]
+		public void AnUpdateReplacesTheFilesOfTheOlderVersion()
+		{
+			var words = Path.Combine(Phone.Documents, "base", "words.csv");
+			Phone.StartWith(user => {
+				user["products"].First(p => (string)p["ProductID"] == Id("base"))["CurrentVersion"] = "2";
+				File.AppendAllText(words, "\n999;de;Extra;Haus;x;x;x");
+			});
+			Phone.Tap("Menü");
+			Phone.Tap("InApp");
+			Phone.WaitFor("GarviRen Basis @");
+			Phone.TapAfter("GarviRen Basis", "Update");
+			Phone.WaitForDownload();
+			Assert.DoesNotContain("Extra", File.ReadAllText(words));
 		}
 	}
 }
