@@ -392,10 +392,10 @@ namespace CalteRo
             GamePage.SetSolve(userData.CurrentGridID.ToList().IndexOf(CurrentWord.ID));
         }
 
-        public static void Hit()
+        public static void Hint()
         {
             userData.MaxScoreDelta = Math.Max(userData.MaxScoreDelta - 2, 0);
-            GamePage.SetHit(CurrentWord.Translations[userData.CurrentHelpLanguage]);
+            GamePage.SetHint(CurrentWord.Translations[userData.CurrentHelpLanguage]);
         }
 
         public static int GetKopplaScore()

@@ -1,7 +1,7 @@
 /*
  * Builds the game screen as a score header stacked above the game zone, and calls Controller.Init
  * only after both exist. The page last built is kept in a static field, so the static helpers
- * (Refresh, popups, help, replay, hit, solve) forward to that instance and need a page to exist
+ * (Refresh, popups, help, replay, hint, solve) forward to that instance and need a page to exist
  * first. Refresh updates the header, then does one of two things: if Controller says a puzzle is
  * due, it hides the zone and opens the puzzle modal; otherwise it shows the zone and, if a word
  * change is pending, loads the new grid, word and sound.
@@ -120,8 +120,8 @@ namespace CalteRo {
     public static void SetSolve(int index) {
       _instance.zone.SetSolve(index);
     }
-    public static void SetHit(String hit) {
-      _instance.zone.SetHit(hit);
+    public static void SetHint(String hint) {
+      _instance.zone.SetHint(hint);
     }
 	}
 }

@@ -241,7 +241,7 @@ namespace CalteRo
 				if (DateTime.Now < hintEnd) {
 					Controller.Solve ();
 				} else {
-					Controller.Hit ();
+					Controller.Hint ();
 				}
 			}
 			return true;
@@ -591,9 +591,9 @@ namespace CalteRo
 			Animate (0);
 		}
 			
-		public void SetHit (string inHit)
+		public void SetHint (string inHint)
 		{
-			hintLine = inHit;
+			hintLine = inHint;
 			hintEnd = DateTime.Now.AddSeconds (2);
 			Animate (0);
 		}

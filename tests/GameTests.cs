@@ -144,8 +144,8 @@ namespace CalteRo.Tests
 			Assert.Equal(5, Gain(() => { }));
 			Assert.Equal(4, Gain(() => Controller.Play(Index(false))));
 			Assert.Equal(2, Gain(() => { Controller.Play(Index(false)); Controller.Play(Index(false)); }));
-			Assert.Equal(1, Gain(() => { Controller.Hit(); Controller.Hit(); }));
-			Assert.Equal(0, Gain(() => { Controller.Hit(); Controller.Hit(); Controller.Hit(); }));
+			Assert.Equal(1, Gain(() => { Controller.Hint(); Controller.Hint(); }));
+			Assert.Equal(0, Gain(() => { Controller.Hint(); Controller.Hint(); Controller.Hint(); }));
 			Assert.Equal(0, Gain(Controller.Solve));
 		}
 	}
