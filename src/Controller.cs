@@ -541,8 +541,8 @@ namespace CalteRo
                         while (!success)
                         {
                             bool duplicateWord = false;
-                            var shared = rand.Next(sameFamilyChoices.Count);
-                            var pick = sameFamilyChoices[shared];
+                            var pickIndex = rand.Next(sameFamilyChoices.Count);
+                            var pick = sameFamilyChoices[pickIndex];
                             if (!familyCount.ContainsKey(pick.Family))
                             {
                                 familyCount.Add(pick.Family, 0);
@@ -710,7 +710,7 @@ namespace CalteRo
             
                 if (userData.isMigrated && !userData.isSoundActive)
                 {
-                    var canPurchase = await InAppController.Instance.CanMakePayements(); // check BP/GP
+                    var canPurchase = await InAppController.Instance.CanMakePayments(); // check BP/GP
                     if (canPurchase)
                     {
                         await InAppController.Instance.RefreshData(); // check InApps
@@ -943,16 +943,16 @@ namespace CalteRo
                 using (var response = await client.GetAsync(url, System.Net.Http.HttpCompletionOption.ResponseHeadersRead))
                 using (var input = await response.Content.ReadAsStreamAsync())
                 {
-                    DateTime permanentDelay;
+                    DateTime deadline;
                     var buffer = new byte[2048];
                     var totalLength = response.Content.Headers.ContentLength ?? input.Length;
                     long totalRead = 0;
 
                     // watchdog: ends when no data arrived before the deadline
-                    permanentDelay = DateTime.Now.AddSeconds(10);
+                    deadline = DateTime.Now.AddSeconds(10);
                     var watchdog = Task.Factory.StartNew(() =>
                     {
-                        while (permanentDelay > DateTime.Now)
+                        while (deadline > DateTime.Now)
                         {
                             Task.Delay(100).Wait();
                         }
@@ -975,7 +975,7 @@ namespace CalteRo
                                     throw new Exception("TimeOut");
                                 }
 
-                                permanentDelay = DateTime.Now.AddSeconds(2);
+                                deadline = DateTime.Now.AddSeconds(2);
 
                                 var read = await readTask;
                                 if (read == 0)
@@ -1067,31 +1067,31 @@ namespace CalteRo
         private static void LoadBasePackage()
         {
             // load base file, store it to user data
-            var lastOne = new AvailableProduct
+            var product = new AvailableProduct
             {
                 ProductID = "lu.synotia.batta.garvirenpro.base",
                 PackageName = "base",
                 isAlwaysThere = true,
                 AvailableVersion = 3.ToString(),
             };
-            userData.products.Add(lastOne);
+            userData.products.Add(product);
 
             // import base package
             var path = Path.Combine(Constants.BasePath, "base.tgz");
             File.Copy(GetOSPath("base.tgz"), path);
 
-            ImportPackage(path, lastOne.PackageName).Wait();
+            ImportPackage(path, product.PackageName).Wait();
             File.Delete(path);
 
-            ReadPackageDictionary(lastOne.PackageName).Wait();
+            ReadPackageDictionary(product.PackageName).Wait();
 
-            lastOne.isPurchased = true;
-            lastOne.isDownloaded = true;
-            lastOne.CurrentVersion = lastOne.AvailableVersion;
+            product.isPurchased = true;
+            product.isDownloaded = true;
+            product.CurrentVersion = product.AvailableVersion;
 
             Console.WriteLine("Base package loaded");
 
-            lastOne = new AvailableProduct
+            product = new AvailableProduct
             {
                 ProductID = "lu.synotia.batta.garvirenpro.lang.FR",
                 PackageName = "",
@@ -1102,7 +1102,7 @@ namespace CalteRo
                 isDownloaded = true,
                 LanguageName = "FR"
             };
-            userData.products.Add(lastOne);
+            userData.products.Add(product);
 
             Console.WriteLine("FR voice loaded");
 

@@ -282,9 +282,9 @@ namespace CalteRo
 			DateTime currentTime = DateTime.Now;
 
 			if (blinkEnd > currentTime) {
-				double blinkSpeed = blinkEnd.Subtract (currentTime).TotalMilliseconds;
+				double leftBlinkTime = blinkEnd.Subtract (currentTime).TotalMilliseconds;
 
-				canvas.DrawRectangle (rect, Size.Zero, null, new SolidBrush (Colors.White.WithAlpha (blinkSpeed / 1000)));
+				canvas.DrawRectangle (rect, Size.Zero, null, new SolidBrush (Colors.White.WithAlpha (leftBlinkTime / 1000)));
 				Animate (0);
 			}
 
@@ -368,10 +368,10 @@ namespace CalteRo
 			width = scale * helpFrameImg.Size.Width;
 			height = scale * helpFrameImg.Size.Height;
 
-			int c = 520;
+			int helpScreenSize = 520;
 
-			double scaledHelpWidth = c * scale;
-			double scaledHelpHeight = (helpFrameImg.Size.Height - c) * 0.85 * scale;
+			double scaledHelpWidth = helpScreenSize * scale;
+			double scaledHelpHeight = (helpFrameImg.Size.Height - helpScreenSize) * 0.85 * scale;
 
 			canvas.DrawImage (helpFrameImg, new Rect (-width / 2, 0, width, height), 1);
 			canvas.DrawImage (helpScreens [helpPage - 1], new Rect (-scaledHelpWidth / 2, scaledHelpHeight, scaledHelpWidth, scaledHelpWidth), 1);
@@ -444,31 +444,31 @@ namespace CalteRo
 
 				var brush = new SolidBrush (Colors.White.WithAlpha (alpha));
 
-				double k = Xamarin.Forms.Device.Idiom == TargetIdiom.Tablet ? rect.Height / 8 : rect.Height * 1 / 4;
+				double lineTop = Xamarin.Forms.Device.Idiom == TargetIdiom.Tablet ? rect.Height / 8 : rect.Height * 1 / 4;
 
 				if (!String.IsNullOrWhiteSpace (popup.messageTop)) {
 					var lines = popup.messageTop.Split (new Char[]{ '\n' }).ToList ();
 					foreach (var line in lines) {
 						if(!String.IsNullOrWhiteSpace(line)){
-							DrawPopupLine (line, canvas, rect, brush, k);
+							DrawPopupLine (line, canvas, rect, brush, lineTop);
 						}
-						k += top / 2.5;
+						lineTop += top / 2.5;
 					}
 				}
 
 				if (popup.badge != null) {
 					var img = Platforms.Current.LoadImage (popup.badge); 
-					canvas.DrawImage (img, new Rect ((rect.Width - 200) / 2, k, 200, 200), alpha);
-					k += 200 + top / 2.5;
+					canvas.DrawImage (img, new Rect ((rect.Width - 200) / 2, lineTop, 200, 200), alpha);
+					lineTop += 200 + top / 2.5;
 				}
 
 				if (!String.IsNullOrWhiteSpace (popup.messageBottom)) {
 					var lines = popup.messageBottom.Split (new Char[]{ '\n' }).ToList ();
 					foreach (var line in lines) {
 						if (!String.IsNullOrWhiteSpace (line)) {
-							DrawPopupLine (line, canvas, rect, brush, k);
+							DrawPopupLine (line, canvas, rect, brush, lineTop);
 						}
-						k += top / 2.5;
+						lineTop += top / 2.5;
 					}
 				}
 
@@ -493,14 +493,14 @@ namespace CalteRo
 		void DrawPopupLine(string text, ICanvas canvas, Rect rect, Brush brush, double pos){
 			var p = new Rect (0, pos, rect.Width, top);
 			var fs = font.Size;
-			bool toBig;
+			bool tooBig;
 			do{
-				toBig = false;
+				tooBig = false;
 				if(canvas.MeasureText(text, font.WithSize(fs)).Width > rect.Width){
 					fs -= 1;
-					toBig = true;
+					tooBig = true;
 				}
-			}while(toBig);
+			}while(tooBig);
 			canvas.DrawText (text, p, font.WithSize(fs), TextAlignment.Center, null, brush);
 		}
 

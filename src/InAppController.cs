@@ -13,7 +13,7 @@ namespace CalteRo
 {
     public class InAppController
     {
-        string[] TestProducts;
+        string[] StoreProductIDs;
 
         public List<Plugin.InAppBilling.Abstractions.InAppBillingProduct> SoldProducts;
 
@@ -55,7 +55,7 @@ namespace CalteRo
 
             }
 
-            TestProducts = productIDs.ToArray();
+            StoreProductIDs = productIDs.ToArray();
         }
 
 
@@ -72,14 +72,14 @@ namespace CalteRo
                     return;
                 }
 
-                var Localproducts = (await CrossInAppBilling.Current.GetProductInfoAsync(Plugin.InAppBilling.Abstractions.ItemType.InAppPurchase, TestProducts)).ToList();
-                var freeProducts = Localproducts.Where(t => t.ProductId.EndsWith(".free")).Select(t => t.ProductId);
-                var productsToRemove = Localproducts.Where(t => freeProducts.Contains(t.ProductId + ".free")).ToList();
+                var localProducts = (await CrossInAppBilling.Current.GetProductInfoAsync(Plugin.InAppBilling.Abstractions.ItemType.InAppPurchase, StoreProductIDs)).ToList();
+                var freeProducts = localProducts.Where(t => t.ProductId.EndsWith(".free")).Select(t => t.ProductId);
+                var productsToRemove = localProducts.Where(t => freeProducts.Contains(t.ProductId + ".free")).ToList();
                 foreach (var item in productsToRemove)
                 {
-                    Localproducts.Remove(item);
+                    localProducts.Remove(item);
                 }
-                this.SoldProducts = Localproducts;
+                this.SoldProducts = localProducts;
             }
             catch (Exception ex)
             {
@@ -113,7 +113,7 @@ namespace CalteRo
             }
         }
 
-        public async Task<bool> CanMakePayements()
+        public async Task<bool> CanMakePayments()
         {
             if (!IsServerReachable)
             {

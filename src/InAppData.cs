@@ -39,14 +39,14 @@ namespace CalteRo
 					userData.Score = Math.Max (GetParameter (ParameterEnum.Score), userData.Score );
 					userData.Level = Math.Max (GetParameter (ParameterEnum.Level), userData.Level );
 						
-					var word = GetWords().Where(t => t.CountOK > 0);
-					foreach (var w in word) {
-						var na = userData.words.Where (t=>t.ID == w.Id).FirstOrDefault ();
-						if (na != null) {
-							Console.WriteLine ("Migrating " + na.LU);
-							na.Correct = w.CountOK;
-							na.Consecutive = (int)Math.Ceiling (na.Correct / 2.0);
-							na.MaxConsecutive = na.Consecutive;
+					var countedWords = GetWords().Where(t => t.CountOK > 0);
+					foreach (var w in countedWords) {
+						var userWord = userData.words.Where (t=>t.ID == w.Id).FirstOrDefault ();
+						if (userWord != null) {
+							Console.WriteLine ("Migrating " + userWord.LU);
+							userWord.Correct = w.CountOK;
+							userWord.Consecutive = (int)Math.Ceiling (userWord.Correct / 2.0);
+							userWord.MaxConsecutive = userWord.Consecutive;
 						}
 					}
 

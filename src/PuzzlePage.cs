@@ -8,7 +8,7 @@ namespace CalteRo
 {
 	public class PuzzlePage:ContentPage
 	{
-		Random r;
+		Random random;
 
 		List<CoolLabel> solution;
 		CoolLabel buttonDone;
@@ -17,7 +17,7 @@ namespace CalteRo
 
 		public PuzzlePage ()
 		{
-			r = new Random ((int)(DateTime.Now.Ticks % 1007));
+			random = new Random ((int)(DateTime.Now.Ticks % 1007));
 			solution = new List<CoolLabel> ();
 
 			BackgroundColor = Constants.DarkColor;
@@ -67,9 +67,9 @@ namespace CalteRo
 		protected override void OnAppearing ()
 		{
 			base.OnAppearing ();
-			var w = Controller.GetPuzzleWords (true);
+			var words = Controller.GetPuzzleWords (true);
 			int count = 1;
-			foreach(var word in w){
+			foreach(var word in words){
 				var piece = new CoolLabel {
 					Text = " "+word+" ",
 					TextColor = Color.White,
@@ -81,13 +81,13 @@ namespace CalteRo
 				var tap = new TapGestureRecognizer ();
 				var currCount = count;
 				tap.Tapped+=(sender, e) => {
-					Tapped (currCount, w.Count, piece);
+					Tapped (currCount, words.Count, piece);
 				};
 				piece.GestureRecognizers.Add (tap);
 				piece.InputTransparent = false;
 				var p = new Point (0, 0);
 				animationArena.Children.Add (piece, p);
-				StorePiece (piece, count++, w.Count, true);
+				StorePiece (piece, count++, words.Count, true);
 			}
 		}
 
@@ -134,14 +134,14 @@ namespace CalteRo
 		}
 
 		void StorePiece(CoolLabel inPiece, int pieceNum, int totalPieces, bool isInit = false){
-			var x = ((double)pieceNum*4) / ((double)totalPieces*5) * (double)animationArena.Width - animationArena.Width/40 * r.NextDouble();
-			var y = animationArena.Height / 2 + animationArena.Height / 10 * r.NextDouble()*4;
+			var x = ((double)pieceNum*4) / ((double)totalPieces*5) * (double)animationArena.Width - animationArena.Width/40 * random.NextDouble();
+			var y = animationArena.Height / 2 + animationArena.Height / 10 * random.NextDouble()*4;
 			if (isInit) {
 				Task.Delay (200).ContinueWith (t=>StorePiece(inPiece, pieceNum, totalPieces),TaskScheduler.FromCurrentSynchronizationContext());
 				return;
 			}
 			inPiece.TranslateTo (x,y , 1000,Easing.CubicOut);
-			inPiece.RotateTo (100*(r.NextDouble()-0.5), 700);
+			inPiece.RotateTo (100*(random.NextDouble()-0.5), 700);
 		}
 
 		void DoneClicked(object sender, EventArgs e){

@@ -55,10 +55,10 @@ namespace CalteRo.Droid
 			string path = Path.Combine (Constants.BasePath, "Files");
 			Directory.CreateDirectory (path);
 
-			string oldpath = Path.Combine (path, item);
-			if (!File.Exists (oldpath)) {
+			string filePath = Path.Combine (path, item);
+			if (!File.Exists (filePath)) {
 				using (var stream = this.Assets.Open (item)) {
-					using (var filestream = File.OpenWrite (oldpath)) {
+					using (var filestream = File.OpenWrite (filePath)) {
 						stream.CopyTo (filestream);
 						stream.Close ();
 						filestream.Close ();
