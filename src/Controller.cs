@@ -1072,7 +1072,7 @@ namespace CalteRo
                 ProductID = "lu.synotia.batta.garvirenpro.base",
                 PackageName = "base",
                 isAlwaysThere = true,
-                AvailableVersion = 3.ToString(),
+                AvailableVersion = Constants.IntegratedDBBaseVersion.ToString(),
             };
             userData.products.Add(product);
 

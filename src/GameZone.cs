@@ -154,7 +154,7 @@ namespace CalteRo
 				if (!String.IsNullOrEmpty (inPopup.button1)) {
 					popupEnd = DateTime.Now.AddYears (1);
 				} else {
-					popupEnd = DateTime.Now.AddMilliseconds (5000);
+					popupEnd = DateTime.Now.AddMilliseconds (Constants.MaxPopup);
 				}
 			}
 		}
@@ -162,7 +162,7 @@ namespace CalteRo
 		public void ShowBlingBling(GameBling inBling) {
 			blings.Add (inBling);
 			if(blingEnd < DateTime.Now){
-				blingEnd = DateTime.Now.AddMilliseconds (2000);
+				blingEnd = DateTime.Now.AddMilliseconds (Constants.BlingTime);
 			}
 		}
 
@@ -298,13 +298,13 @@ namespace CalteRo
 			if (blingEnd < currentTime && blings.Count > 0) {
 				blings.RemoveAt (0);
 				if (blings.Count > 0) {
-					blingEnd = currentTime.AddMilliseconds (2000);
+					blingEnd = currentTime.AddMilliseconds (Constants.BlingTime);
 				}
 			}
 
 			if (popupEnd > currentTime) {
 				if (blingEnd > currentTime) {
-					blingEnd = popupEnd.AddMilliseconds (2000);
+					blingEnd = popupEnd.AddMilliseconds (Constants.BlingTime);
 				}
 				double dt = Math.Min (500, popupEnd.Subtract (currentTime).TotalMilliseconds);
 				double alpha = dt * 2 / 1000;
@@ -317,7 +317,7 @@ namespace CalteRo
 
 				if(blingEnd > currentTime){
 					GameBling bling = blings.FirstOrDefault ();
-					double dt = Math.Min (2000, blingEnd.Subtract (currentTime).TotalMilliseconds);
+					double dt = Math.Min (Constants.BlingTime, blingEnd.Subtract (currentTime).TotalMilliseconds);
 					DrawBling (canvas, rect, dt, bling);
 					Animate (0);
 				}
@@ -397,7 +397,7 @@ namespace CalteRo
 		void DrawBling(ICanvas canvas, Rect rect, double delta, GameBling bling){
 			canvas.SaveState ();
 
-			double alpha = Math.Min (1, (delta / 2000)*3);
+			double alpha = Math.Min (1, (delta / Constants.BlingTime)*3);
 
 			canvas.DrawRectangle (rect, Size.Zero, null, new SolidBrush (Colors.White.WithAlpha (alpha)));
 
@@ -410,7 +410,7 @@ namespace CalteRo
 			}
 
 			if(bling.isScaling){
-				canvas.Transform (Transform.Scale((2000 - delta) / 2000 * 3 + 0.5));
+				canvas.Transform (Transform.Scale((Constants.BlingTime - delta) / Constants.BlingTime * 3 + 0.5));
 			}
 
 			if (bling.isShaking) {
