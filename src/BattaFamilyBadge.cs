@@ -40,7 +40,7 @@ namespace CalteRo
 		public override void Draw (ICanvas canvas, Rect rect)
 		{
 			base.Draw (canvas, rect);
-			var r = rect.Width / (double)Width;
+			var r = rect.Width / Width;
 			rect = new Rect(0,0,rect.Width/r, rect.Height/r);
 			canvas.SaveState ();
 			canvas.Transform (Transform.Scale (r));

@@ -18,7 +18,7 @@ namespace CalteRo
 
 		public override void Draw (ICanvas canvas, Rect rect)
 		{
-			var r = rect.Width / (double)Width;
+			var r = rect.Width / Width;
 			rect = new Rect(0,0,rect.Width/r, rect.Height/r);
 			canvas.Transform (Transform.Scale (r));
 			var x = ((rect.Width-200)/2);

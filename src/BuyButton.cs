@@ -49,7 +49,7 @@ namespace CalteRo
             UpdateText();
 
             this.BackgroundColor = Color.Transparent;
-            this.OutlineColor = (inColor == null) ? Constants.BuyButtonColor : (Color)inColor;
+            this.OutlineColor = inColor ?? Constants.BuyButtonColor;
             this.BorderThickness = 1;
             this.HasShadow = false;
             this.Rounded = 10;

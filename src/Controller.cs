@@ -211,9 +211,7 @@ namespace CalteRo
                 name += "off";
 
             var path = Path.Combine(Constants.BasePath, "Img");
-            var fullpath = Path.Combine(path, name + ".png");
-
-            return fullpath;
+            return Path.Combine(path, name + ".png");
         }
 
         private static void IncreaseLevel()
@@ -593,15 +591,13 @@ namespace CalteRo
         private static string GetImgPath(int id)
         {
             var path = Path.Combine(Constants.BasePath, "Img");
-            var fullpath = Path.Combine(path, id.ToString("0000") + ".png");
-            return fullpath;
+            return Path.Combine(path, id.ToString("0000") + ".png");
         }
 
         private static string GetSndPath(int id)
         {
             var path = Path.Combine(Constants.BasePath, "Snd");
-            var fullpath = Path.Combine(path, id.ToString("0000") + ".mp3");
-            return fullpath;
+            return Path.Combine(path, id.ToString("0000") + ".mp3");
         }
     
 
@@ -767,8 +763,7 @@ namespace CalteRo
                     using (var response = await client.GetAsync(fullUrl))
                     using (var content = response.Content)
                     {
-                        var text = await content.ReadAsStringAsync();
-                        return text;
+                        return await content.ReadAsStringAsync();
                     }
                 }
             }
@@ -925,14 +920,12 @@ namespace CalteRo
 
         private static void DeleteAudio(int id)
         {
-            var fullpath = GetSndPath(id);
-            File.Delete(fullpath);
+            File.Delete(GetSndPath(id));
         }
 
         private static void DeleteImg(int id)
         {
-            var fullpath = GetImgPath(id);
-            File.Delete(fullpath);
+            File.Delete(GetImgPath(id));
         }
 
         private static async Task<bool> DownloadFile(string url, string path)

@@ -10,8 +10,7 @@ namespace CalteRo
 
 		public MenuPage ()
 		{
-			var gbest = Constants.BattaGray;
-			BackgroundColor = gbest;
+			BackgroundColor = Constants.BattaGray;
 			var stack = new StackLayout () {
 				Spacing = 0
 			};
@@ -154,7 +153,7 @@ namespace CalteRo
 			grid.ColumnDefinitions.Add (new ColumnDefinition () {
 				Width = 5
 			});
-			var closebutton = new BattaRoundButton (new XQuickIcon.XQIcon ((int)(baseSize * 0.9), "FontAwesome", (int)0xf00d, Constants.DarkColor), baseSize, Constants.LightColor, Constants.LightColor, Constants.BattaGray);
+			var closebutton = new BattaRoundButton (new XQuickIcon.XQIcon ((int)(baseSize * 0.9), "FontAwesome", 0xf00d, Constants.DarkColor), baseSize, Constants.LightColor, Constants.LightColor, Constants.BattaGray);
 			var oblab = new BattaOptionalLabel (closebutton, "Ausgang");
 			oblab.Clicked += (sender, e) => {
 				Navigation.PopModalAsync ();

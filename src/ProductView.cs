@@ -32,12 +32,10 @@ namespace CalteRo
 			xFrame.Content = container;
 
 			StackLayout descrs = new StackLayout { HorizontalOptions = LayoutOptions.FillAndExpand };
-			var name = product.Name;
-			descrs.Children.Add(new CoolLabel { Text=name, HorizontalOptions=LayoutOptions.FillAndExpand });
+			descrs.Children.Add(new CoolLabel { Text=product.Name, HorizontalOptions=LayoutOptions.FillAndExpand });
 
-			var descr = product.Description;
 			descrs.Children.Add(new Label { 
-				Text = descr, 
+				Text = product.Description, 
 				FontSize = Constants.NormalTextSize*1.3,
 				TextColor = Color.Gray, 
 				HorizontalOptions = LayoutOptions.FillAndExpand });

@@ -85,8 +85,7 @@ namespace CalteRo
 				};
 				piece.GestureRecognizers.Add (tap);
 				piece.InputTransparent = false;
-				var p = new Point (0, 0);
-				animationArena.Children.Add (piece, p);
+				animationArena.Children.Add (piece, new Point (0, 0));
 				StorePiece (piece, count++, words.Count, true);
 			}
 		}
@@ -134,7 +133,7 @@ namespace CalteRo
 		}
 
 		void StorePiece(CoolLabel inPiece, int pieceNum, int totalPieces, bool isInit = false){
-			var x = ((double)pieceNum*4) / ((double)totalPieces*5) * (double)animationArena.Width - animationArena.Width/40 * random.NextDouble();
+			var x = ((double)pieceNum*4) / (totalPieces*5) * animationArena.Width - animationArena.Width/40 * random.NextDouble();
 			var y = animationArena.Height / 2 + animationArena.Height / 10 * random.NextDouble()*4;
 			if (isInit) {
 				Task.Delay (200).ContinueWith (t=>StorePiece(inPiece, pieceNum, totalPieces),TaskScheduler.FromCurrentSynchronizationContext());
