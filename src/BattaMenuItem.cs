@@ -15,7 +15,7 @@ namespace CalteRo
 			remove { tap.Tapped -= value; }
 		}
 
-		public BattaMenuItem (string text, Action a = null, int? utf8 = null)
+		public BattaMenuItem (string text, Action a = null, int? iconCode = null)
 		{
 			BorderThickness = 1;
 			Padding = 24;
@@ -38,8 +38,8 @@ namespace CalteRo
 				Orientation = StackOrientation.Horizontal,
 				HorizontalOptions = LayoutOptions.FillAndExpand
 			};
-			if (utf8 != null)
-				stack.Children.Add (new XQuickIcon.XQIcon (32, "FontAwesome", (int)utf8, Constants.DarkColor) { VerticalOptions = LayoutOptions.Center });
+			if (iconCode != null)
+				stack.Children.Add (new XQuickIcon.XQIcon (32, "FontAwesome", (int)iconCode, Constants.DarkColor) { VerticalOptions = LayoutOptions.Center });
 			stack.Children.Add (new CoolLabel () { Text = text, HorizontalOptions = LayoutOptions.FillAndExpand, 
 				TextColor = Color.Gray,
 				VerticalOptions=LayoutOptions.Center

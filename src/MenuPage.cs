@@ -17,23 +17,23 @@ namespace CalteRo
 			stack.Children.Add (new BattaPageTitle ("Menü"));
 
 
-			var launcher = new BattaMenuItem ("InApp", LaunchInApp, 0xf07a);
-			stack.Children.Add (launcher);
+			var inAppItem = new BattaMenuItem ("InApp", LaunchInApp, 0xf07a);
+			stack.Children.Add (inAppItem);
 
 
-			var launcher2 = new BattaMenuItem ("Meng Punkten", ScorePageLaunch, 0xf006);
-			stack.Children.Add (launcher2);
+			var scoreItem = new BattaMenuItem ("Meng Punkten", ScorePageLaunch, 0xf006);
+			stack.Children.Add (scoreItem);
 
-			var launcher3 = new BattaMenuItem ("SynoTia", SynoTiaPageLaunch, 0xf1f9);
-			stack.Children.Add (launcher3);
-
-
+			var synoTiaItem = new BattaMenuItem ("SynoTia", SynoTiaPageLaunch, 0xf1f9);
+			stack.Children.Add (synoTiaItem);
 
 
-			var launcher5 = new BattaMenuItem ("Astellungen", SettingsPageLaunch, 0xf013);
-			stack.Children.Add (launcher5);
-			var launcher6 = new BattaMenuItem ("Login", LoginPageLaunch, 0xf007);
-			stack.Children.Add (launcher6);
+
+
+			var settingsItem = new BattaMenuItem ("Astellungen", SettingsPageLaunch, 0xf013);
+			stack.Children.Add (settingsItem);
+			var loginItem = new BattaMenuItem ("Login", LoginPageLaunch, 0xf007);
+			stack.Children.Add (loginItem);
 
 			var scr = new ScrollView () {
 				BackgroundColor = Color.White,
@@ -154,11 +154,11 @@ namespace CalteRo
 				Width = 5
 			});
 			var closebutton = new BattaRoundButton (new XQuickIcon.XQIcon ((int)(baseSize * 0.9), "FontAwesome", 0xf00d, Constants.DarkColor), baseSize, Constants.LightColor, Constants.LightColor, Constants.BattaGray);
-			var oblab = new BattaOptionalLabel (closebutton, "Ausgang");
-			oblab.Clicked += (sender, e) => {
+			var holderClose = new BattaOptionalLabel (closebutton, "Ausgang");
+			holderClose.Clicked += (sender, e) => {
 				Navigation.PopModalAsync ();
 			};
-			grid.Children.Add (oblab, 1, 0);
+			grid.Children.Add (holderClose, 1, 0);
 
 
 		}
