@@ -706,7 +706,7 @@ namespace CalteRo
             
                 if (userData.isMigrated && !userData.isSoundActive)
                 {
-                    var canPurchase = await InAppController.Instance.CanMakePayments(); // check BP/GP
+                    var canPurchase = await InAppController.Instance.CanMakePayements(); // check BP/GP
                     if (canPurchase)
                     {
                         await InAppController.Instance.RefreshData(); // check InApps

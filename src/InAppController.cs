@@ -13,7 +13,7 @@ namespace CalteRo
 {
     public class InAppController
     {
-        string[] StoreProductIDs;
+        string[] TestProducts;
 
         public List<Plugin.InAppBilling.Abstractions.InAppBillingProduct> SoldProducts;
 
@@ -55,7 +55,7 @@ namespace CalteRo
 
             }
 
-            StoreProductIDs = productIDs.ToArray();
+            TestProducts = productIDs.ToArray();
         }
 
 
@@ -72,14 +72,14 @@ namespace CalteRo
                     return;
                 }
 
-                var localProducts = (await CrossInAppBilling.Current.GetProductInfoAsync(Plugin.InAppBilling.Abstractions.ItemType.InAppPurchase, StoreProductIDs)).ToList();
-                var freeProducts = localProducts.Where(t => t.ProductId.EndsWith(".free")).Select(t => t.ProductId);
-                var productsToRemove = localProducts.Where(t => freeProducts.Contains(t.ProductId + ".free")).ToList();
+                var Localproducts = (await CrossInAppBilling.Current.GetProductInfoAsync(Plugin.InAppBilling.Abstractions.ItemType.InAppPurchase, TestProducts)).ToList();
+                var freeProducts = Localproducts.Where(t => t.ProductId.EndsWith(".free")).Select(t => t.ProductId);
+                var productsToRemove = Localproducts.Where(t => freeProducts.Contains(t.ProductId + ".free")).ToList();
                 foreach (var item in productsToRemove)
                 {
-                    localProducts.Remove(item);
+                    Localproducts.Remove(item);
                 }
-                this.SoldProducts = localProducts;
+                this.SoldProducts = Localproducts;
             }
             catch (Exception ex)
             {
@@ -113,7 +113,7 @@ namespace CalteRo
             }
         }
 
-        public async Task<bool> CanMakePayments()
+        public async Task<bool> CanMakePayements()
         {
             if (!IsServerReachable)
             {

@@ -44,7 +44,7 @@ namespace CalteRo
 		{
 			
 			referencePage = Navigation.ModalStack.Last ();
-			var canpay = await InAppController.Instance.CanMakePayments ();
+			var canpay = await InAppController.Instance.CanMakePayements ();
 			if (!canpay) {
 				await referencePage.DisplayAlert ("InApp", "InApp purchases are disabled", "OK");
 				referencePage.Navigation.PopModalAsync ();

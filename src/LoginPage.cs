@@ -17,7 +17,7 @@ namespace CalteRo
 			Label mailLabel = new Label { Text = "E-mail", TextColor = Color.White };
 			Label codeLabel = new Label { Text = "Password", TextColor = Color.White };
 
-			Action showForm = null;
+			Action success = null;
 			Action fail = null;
 
 			void UpdateFail()
@@ -37,25 +37,25 @@ namespace CalteRo
 					codeButton.IsEnabled = false;
 					codeLabel.Text = "Please wait...";
 
-					var productId = await Controller.ActivateNewCode(mailEntry.Text, codeEntry.Text);
+					var newobjid = await Controller.ActivateNewCode(mailEntry.Text, codeEntry.Text);
 
-					if (showForm == null) showForm = () => {
+					if (success == null) success = () => {
 						codeEntry.Opacity = 1;
 						mailEntry.Opacity = 1;
 						mailLabel.Opacity = 1;
 						codeButton.IsEnabled = true;
 						codeLabel.Text = "Password";
 					};
-					Device.BeginInvokeOnMainThread(showForm);
+					Device.BeginInvokeOnMainThread(success);
 
-					if (productId == null)
+					if (newobjid == null)
 					{
 						if (fail == null) fail = UpdateFail;
 						Device.BeginInvokeOnMainThread(fail);
 					}
 					else
 					{
-						LaunchDownload(productId);
+						LaunchDownload(newobjid);
 					}
 				}
 				else
@@ -112,7 +112,7 @@ namespace CalteRo
 			Label codeLabel = new Label { Text = "Password", TextColor = Color.White };
 			Label code2Label = new Label { Text = "Confirm Password", TextColor = Color.White };
 
-			Action showForm = null;
+			Action success = null;
 			codeButton.Clicked += async (sender, e) =>
 			{
 				if (!string.IsNullOrWhiteSpace(mailEntry.Text) && mailEntry.Text.Contains("@") && mailEntry.Text.Contains(".")
@@ -140,9 +140,9 @@ namespace CalteRo
 					codeLabel.Text = "Please wait...";
 
 					Controller.CreateAccount(mailEntry.Text, codeEntry.Text);
-					var productId = await Controller.ActivateNewCode(mailEntry.Text, codeEntry.Text);
+					var newobjid = await Controller.ActivateNewCode(mailEntry.Text, codeEntry.Text);
 
-					if (showForm == null) showForm = () => {
+					if (success == null) success = () => {
 						codeEntry.Opacity = 1;
 						mailEntry.Opacity = 1;
 						mailLabel.Opacity = 1;
@@ -152,13 +152,13 @@ namespace CalteRo
 						exitButton.IsEnabled = true;
 						codeLabel.Text = "Password";
 					};
-					Device.BeginInvokeOnMainThread(showForm);
+					Device.BeginInvokeOnMainThread(success);
 
-					if (productId == null)
+					if (newobjid == null)
 						{ Device.BeginInvokeOnMainThread(() => {DisplayAlert("Error", "You are not connected to the Internet. Please try again.", "OK");}); }
 					else
 					{
-						LaunchDownload(productId);
+						LaunchDownload(newobjid);
 					}
 				}
 				else

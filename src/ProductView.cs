@@ -55,11 +55,11 @@ namespace CalteRo
 				}
 			} else {
 				var bought = Controller.IsPurchased (productId);
-				var downloaded = Controller.IsDownloaded (productId);
-				var price = product.ProductId.EndsWith (".free") ? "Free" : product.LocalizedPrice;
+				var dled = Controller.IsDownloaded (productId);
+				var fwd = product.ProductId.EndsWith (".free") ? "Free" : product.LocalizedPrice;
 				
 
-				var label = bought ? downloaded ? "Update" : "Download" : price;
+				var label = bought ? dled ? "Update" : "Download" : fwd;
 				var width = label.Length * 17;
 				BuyButton btn = new BuyButton (null) { MinimumWidthRequest = width, Text = label, VerticalOptions = LayoutOptions.Center, HorizontalOptions = LayoutOptions.End };
 				if(bought)
